@@ -1,0 +1,4 @@
+internal static class LicenseTimestamps
+{
+    public const long ExpiryUnixSeconds = 1785456000L;
+}

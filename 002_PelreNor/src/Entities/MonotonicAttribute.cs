@@ -1,0 +1,6 @@
+namespace PelreNor.Entities;
+
+[AttributeUsage(AttributeTargets.Property)]
+public sealed class MonotonicAttribute : Attribute
+{
+}

@@ -1,0 +1,8 @@
+using PelreNor.Entities;
+
+namespace PelreNor.SeedData;
+
+public static partial class SpellSeedData
+{
+    public static readonly Spell[] All;
+}
