@@ -194,6 +194,10 @@ public class GameAccountantDbContext : DbContext
         CharacterKit.EnsureAll(context);
         // And of any character's blank stat block.
         CharacterStatsKit.EnsureAll(context);
+        // The spell-linked rolls: an existing save still has its old sheets, so seed the missing
+        // spell attacks/saves in place - before the conversion links known spells to them, so a
+        // fresh save's spells carry their rolls from the first start.
+        SpellRollSeedData.EnsureAll(context);
         // And the one-time conversion of a character's hand-written rolls into the plan.
         RollPlanConversion.EnsureAll(context);
         // And the category column that every counter carries, existing or built-in.
@@ -203,10 +207,7 @@ public class GameAccountantDbContext : DbContext
         // older save rebuilt from the shipped starter database that predates it.
         MagicItemSeedData.EnsureAll(context);
 
-        // Same story for the spell-linked rolls: an existing save still has its old sheets, so
-        // seed the missing spell attacks/saves in place.
-        SpellRollSeedData.EnsureAll(context);
-        // And repair the spell rolls that already exist.
+        // Repair the spell rolls that already exist.
         SpellModifierRepair.EnsureAll(context);
         // And backfill the per-level scaling of spell rolls.
         SpellScalingBackfill.EnsureAll(context);

@@ -1,3 +1,4 @@
+using Dice;
 using PelreNor.Entities;
 
 namespace PelreNor.Rolling;

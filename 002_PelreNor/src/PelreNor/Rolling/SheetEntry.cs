@@ -8,4 +8,4 @@ namespace PelreNor.Rolling;
 /// and takes the field that goes with it, rather than narrowing an entity twice.
 /// </summary>
 public readonly record struct SheetEntry(string Label, string Group, string Kind, int ActionSlot,
-    CharacterAction? Action, Spell? Spell);
+    CharacterAction? Action = null, Spell? Spell = null);
