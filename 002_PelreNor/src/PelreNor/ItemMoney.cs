@@ -119,11 +119,12 @@ public static class ItemMoney
                 return false;
             }
 
-            total += amount * per;
-            if (total < 0)
+            if (amount > (int.MaxValue - total) / per)
             {
                 return false;
             }
+
+            total += amount * per;
 
             any = true;
         }

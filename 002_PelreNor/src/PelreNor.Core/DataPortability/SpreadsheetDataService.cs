@@ -248,6 +248,23 @@ public static class SpreadsheetDataService
         return ids;
     }
 
+    /// <summary>
+    /// Read the existing values of a unique key, its columns joined by a unit
+    /// separator; a column with no value reads as empty.
+    /// </summary>
+    private static HashSet<string> GetExistingKeys(SqliteConnection connection, string tableName, List<string> columns)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = $"SELECT {string.Join(", ", columns.Select(c => $"\"{c}\""))} FROM \"{tableName}\"";
+
+        using var reader = command.ExecuteReader();
+        var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        while (reader.Read())
+            keys.Add(string.Join('\u001f', columns.Select((_, i) => reader.GetValue(i).ToString())));
+
+        return keys;
+    }
+
     // ── Import implementations ─────────────────────────────────────────
 
     /// <summary>
@@ -360,12 +377,21 @@ public static class SpreadsheetDataService
             GetExistingIds(connection, tableName, pkProperty.Name),
             StringComparer.OrdinalIgnoreCase);
 
+        // A save mints rows of its own for its seeded characters (kit actions, skill rows) under ids
+        // no other save shares: such a row is already present when a row holds its unique key.
+        var uniqueKeys = entityType.GetIndexes().Where(i => i.IsUnique)
+            .Select(i => i.Properties.Select(p => p.GetColumnName()).ToList())
+            .Select(columns => (Columns: columns, Existing: GetExistingKeys(connection, tableName, columns)))
+            .ToList();
+
         int imported = 0;
 
         foreach (var row in rows)
         {
             string? id = GetValue(row, pkProperty.Name);
             if (string.IsNullOrEmpty(id) || existingIds.Contains(id))
+                continue;
+            if (uniqueKeys.Any(k => k.Existing.Contains(string.Join('\u001f', k.Columns.Select(c => GetValue(row, c))))))
                 continue;
 
             var entity = Activator.CreateInstance(entityType.ClrType);
@@ -404,7 +430,10 @@ public static class SpreadsheetDataService
             if (!row.TryGetValue(prop.Name, out string? raw))
                 continue; // column not present in the sheet
 
-            prop.PropertyInfo.SetValue(instance, ConvertValue(raw, prop.ClrType));
+            // An empty string was written as an empty cell, which reads back as no value.
+            object? value = ConvertValue(raw, prop.ClrType);
+            prop.PropertyInfo.SetValue(instance,
+                value is null && !prop.IsNullable && prop.ClrType == typeof(string) ? string.Empty : value);
         }
     }
 
