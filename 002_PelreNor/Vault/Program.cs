@@ -201,9 +201,7 @@ public sealed class Vault(GameAccountantDbContext db, PeerDiscovery discovery, S
                 return;
             }
 
-            var result = CharacterImport.Apply(db, sheet!, target?.Id, target?.Name ?? sheet!.Name);
-            output.WriteLine(result.Created ? $"Created {sheet!.Name}." : $"Updated {target!.Name}.");
-            foreach (var note in result.Notes)
+            foreach (var note in CharacterImport.Apply(db, sheet!, target?.Id, target?.Name ?? sheet!.Name).Notes)
                 output.WriteLine(note);
         }
         finally
