@@ -91,6 +91,10 @@ public class SyncTests
 
     private static bool HasActor(GameAccountantDbContext db, Guid id) => db.Actors.IgnoreQueryFilters().Any(a => a.Id == id);
 
+    /// <summary>Rows with this id in a table, read past the model (which may not match the table).</summary>
+    private static int Count(Side side, string table, Guid id) => side.Read(db => db.Database.SqlQueryRaw<int>(
+        $"SELECT COUNT(*) AS \"Value\" FROM \"{table}\" WHERE \"Id\" = {{0}}", id.ToString().ToUpperInvariant()).Single());
+
     [Fact]
     public async Task OneExchangeBringsEachSidesRowsToTheOtherAndASecondChangesNothing()
     {
@@ -209,10 +213,22 @@ public class SyncTests
         Assert.True(result.Succeeded, result.Error);
         Assert.Equal(1, result.Merge!.Inserted);
         Assert.True(a.Read(db => HasActor(db, ours.Id) && !HasActor(db, theirs.Id) && HasActor(db, other.Id)));
-        var orphans = a.Read(db => db.Database.SqlQueryRaw<int>(
-            "SELECT COUNT(*) AS \"Value\" FROM \"Characters\" WHERE \"Id\" = {0}", theirs.Id.ToString().ToUpperInvariant()).Single());
-        Assert.Equal(0, orphans);
+        Assert.Equal(0, Count(a, "Characters", theirs.Id)); // no Characters row without its Actors row
         Assert.Equal("Grog", a.Read(db => db.Characters.Single(c => c.Id == ours.Id).Name));
+    }
+
+    [Fact]
+    public async Task OnlyTheColumnsBothSidesHaveAreMerged()
+    {
+        using var a = new Side(NodeA);
+        using var b = new Side(NodeB);
+        b.Write(db => db.Database.ExecuteSqlRaw("ALTER TABLE \"Encounters\" DROP COLUMN \"CurrentCombatantId\"")); // an older schema
+        var encounter = new Encounter { Id = Guid.CreateVersion7(), Number = 3, CurrentCombatantId = Guid.CreateVersion7() };
+        a.Write(db => db.Encounters.Add(encounter));
+
+        await Exchange(a, b);
+
+        Assert.Equal(1, Count(b, "Encounters", encounter.Id));
     }
 
     [Fact]
