@@ -34,7 +34,7 @@ public static class SyncMerger
 
         var connection = db.Database.GetDbConnection();
         // Rows come table by table, not in foreign-key order; the upgrade does the same.
-        Execute(connection, null, "PRAGMA foreign_keys = OFF");
+        Execute(connection, "PRAGMA foreign_keys = OFF");
         try
         {
             using var transaction = connection.BeginTransaction();
@@ -89,7 +89,7 @@ public static class SyncMerger
         }
         finally
         {
-            Execute(connection, null, "PRAGMA foreign_keys = ON");
+            Execute(connection, "PRAGMA foreign_keys = ON");
         }
 
         return new MergeResult(inserted, updated, ignored);
@@ -164,10 +164,9 @@ public static class SyncMerger
         }
     }
 
-    private static void Execute(DbConnection connection, DbTransaction? transaction, string sql)
+    private static void Execute(DbConnection connection, string sql)
     {
         using var command = connection.CreateCommand();
-        command.Transaction = transaction;
         command.CommandText = sql;
         command.ExecuteNonQuery();
     }

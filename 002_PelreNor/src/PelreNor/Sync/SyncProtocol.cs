@@ -20,17 +20,9 @@ public static class SyncProtocol
     public static async Task<MergeResult> ExchangeAsync(Stream stream, Guid nodeId,
         Func<GameAccountantDbContext> openContext, SemaphoreSlim gate, CancellationToken cancellation)
     {
-        byte[] outgoing;
-        await gate.WaitAsync(cancellation);
-        try
-        {
-            using var db = openContext();
-            outgoing = Encode(nodeId, SyncSnapshot.Read(db));
-        }
-        finally
-        {
-            gate.Release();
-        }
+        // One context for the whole exchange, as the service expects one per connection.
+        using var db = await Gated(gate, openContext, cancellation);
+        var outgoing = await Gated(gate, () => Encode(nodeId, SyncSnapshot.Read(db)), cancellation);
 
         // Both at once: two large snapshots would otherwise each wait for the other to be read.
         var sending = SendAsync(stream, outgoing, cancellation);
@@ -41,11 +33,16 @@ public static class SyncProtocol
         if (remoteNode == nodeId)
             throw new InvalidOperationException($"The peer claims this node's own id {nodeId}; refusing its snapshot.");
 
+        return await Gated(gate, () => SyncMerger.Merge(db, tables), cancellation);
+    }
+
+    /// <summary>Runs <paramref name="work"/> while holding the save's gate.</summary>
+    private static async Task<T> Gated<T>(SemaphoreSlim gate, Func<T> work, CancellationToken cancellation)
+    {
         await gate.WaitAsync(cancellation);
         try
         {
-            using var db = openContext();
-            return SyncMerger.Merge(db, tables);
+            return work();
         }
         finally
         {
