@@ -89,7 +89,8 @@ public class HtmlDocumentConverterTests
     [Fact]
     public void Ordered_unordered_and_nested_lists_keep_markers_indent_and_items()
     {
-        var blocks = Convert("<ul style=\"padding-left: 30px\"><li>one</li><li>two<ol><li>inner</li></ol></li></ul>" +
+        // Formatted HTML may break the line between a tag's name and its attributes.
+        var blocks = Convert("<ul\n    style=\"padding-left: 30px\"><li>one</li><li>two<ol><li>inner</li></ol></li></ul>" +
             "<ol><li>first</li></ol>");
 
         Assert.Equal(2, blocks.Count);

@@ -596,7 +596,7 @@ internal sealed class HtmlDocumentConverter
         int start = 0;
         while (start < span.Length && char.IsWhiteSpace(span[start])) start++;
         int end = start;
-        while (end < span.Length && span[end] is not (' ' or '\t' or '>' or '/')) end++;
+        while (end < span.Length && span[end] is not (' ' or '\t' or '\r' or '\n' or '\f' or '>' or '/')) end++;
         tagName = span.Slice(start, end - start);
     }
 
