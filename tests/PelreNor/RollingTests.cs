@@ -118,9 +118,9 @@ public class RollingTests
         for (var i = 0; i < 200; i++)
         {
             var roll = Dice.Roller.Roll(AttackPipeline.Build(0, true, false));
-            var (critical, fumble) = AttackPipeline.ReadOutcome(roll);
-            Assert.Equal(roll.Value == 20, critical);
-            Assert.Equal(roll.Value == 1, fumble);
+            var outcome = AttackPipeline.ReadOutcome(roll);
+            Assert.Equal(roll.Value == 20, outcome.Critical);
+            Assert.Equal(roll.Value == 1, outcome.Fumble);
         }
     }
 

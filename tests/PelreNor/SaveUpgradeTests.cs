@@ -14,8 +14,9 @@ public class SaveUpgradeTests
     // tables: a character's six scores sit in "Strength".."Charisma" columns of its Characters
     // row (0 meaning never entered), and its save proficiencies, skill proficiencies and skill
     // expertise are comma-joined text ("Str, Con", "Athletics,Perception"). Its name and
-    // campaign sit in the Actors row of the same id. Every other table is left out: the fresh
-    // schema keeps its own seed rows for tables the old file does not have.
+    // campaign sit in the Actors row of the same id. Mira knows a spell of the player's own, and
+    // her counter had its tab chosen beside the older category. Every other table is left out:
+    // the fresh schema keeps its own seed rows for tables the old file does not have.
     private const string OldSave = """
         CREATE TABLE "Campaigns" ("Id" TEXT NOT NULL PRIMARY KEY, "Name" TEXT NOT NULL);
         CREATE TABLE "Actors" ("Id" TEXT NOT NULL PRIMARY KEY, "CampaignId" TEXT NOT NULL,
@@ -27,12 +28,22 @@ public class SaveUpgradeTests
             "Wisdom" INTEGER NOT NULL, "Charisma" INTEGER NOT NULL,
             "SaveProficiencies" TEXT NULL, "SkillProficiencies" TEXT NULL,
             "SkillExpertise" TEXT NULL);
+        CREATE TABLE "Spells" ("Id" TEXT NOT NULL PRIMARY KEY, "Name" TEXT NOT NULL, "Level" INTEGER NOT NULL);
+        CREATE TABLE "KnownSpells" ("Id" TEXT NOT NULL PRIMARY KEY, "CharacterId" TEXT NOT NULL,
+            "SpellId" TEXT NOT NULL, "IsPrepared" INTEGER NOT NULL, "ActionSlot" INTEGER NOT NULL);
+        CREATE TABLE "Counters" ("Id" TEXT NOT NULL PRIMARY KEY, "CharacterId" TEXT NOT NULL,
+            "Label" TEXT NOT NULL, "Count" INTEGER NOT NULL, "Category" TEXT NOT NULL, "DisplayTab" TEXT NOT NULL);
         INSERT INTO "Campaigns" VALUES ('C0000000-0000-0000-0000-0000000000A1', 'Thursday');
         INSERT INTO "Actors" VALUES ('40000000-0000-0000-0000-0000000000A1',
             'C0000000-0000-0000-0000-0000000000A1', 'Mira');
         INSERT INTO "Characters" VALUES ('40000000-0000-0000-0000-0000000000A1', 'Rogue', 5,
             8, 17, 13, 15, 12, 0,
             'Dex, Int', 'Acrobatics,Sleight of Hand, Stealth, Perception', 'Stealth');
+        INSERT INTO "Spells" VALUES ('9A000000-0000-0000-0000-0000000000A1', 'Mira''s Misdirection', 2);
+        INSERT INTO "KnownSpells" VALUES ('9B000000-0000-0000-0000-0000000000A1',
+            '40000000-0000-0000-0000-0000000000A1', '9A000000-0000-0000-0000-0000000000A1', 1, 0);
+        INSERT INTO "Counters" VALUES ('70000000-0000-0000-0000-0000000000A1',
+            '40000000-0000-0000-0000-0000000000A1', 'Lucky', 3, 'Combat', 'AtEase');
         """;
 
     [Fact]
@@ -89,5 +100,11 @@ public class SaveUpgradeTests
             new[] { "Acrobatics", "Perception", "Sleight of Hand", "Stealth" },
             skills.Where(s => s.IsProficient).Select(s => s.Name).Order());
         Assert.Equal(new[] { "Stealth" }, skills.Where(s => s.HasExpertise).Select(s => s.Name));
+
+        // The player's own spell comes along, and the spell she knows is still that one.
+        var known = Assert.Single(db.KnownSpells, k => k.CharacterId == mira);
+        Assert.Equal("Mira's Misdirection", db.Spells.IgnoreQueryFilters().Single(s => s.Id == known.SpellId).Name);
+        // A tab already chosen stays; the category only stands in where there was none.
+        Assert.Equal("AtEase", db.Counters.Single(k => k.CharacterId == mira && k.Label == "Lucky").DisplayTab);
     }
 }

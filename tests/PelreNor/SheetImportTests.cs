@@ -79,6 +79,10 @@ public class SheetImportTests
         Assert.Contains("Counters keep the tally for: Arrows, Potion of Healing.", first.Notes);
         Assert.Contains("The purse holds 15 gp.", first.Notes);
 
+        // The Rope was dropped from the pack since: the sheet brings it back with the sheet's count.
+        (pack["Rope"].Count, pack["Rope"].DeletedUtc) = (0, DateTime.UtcNow);
+        db.SaveChanges();
+
         var second = CharacterImport.Apply(db, sheet, c.Id, sheet.Name);
 
         Assert.False(second.Created);
@@ -88,6 +92,8 @@ public class SheetImportTests
             db.RollParts.Where(p => p.RollDefinitionId == d.Id).Select(p => p.Kind).OrderBy(k => k).ToList()));
         Assert.Equal(2, db.CharacterActions.Count(a => a.CharacterId == c.Id));
         Assert.Equal(3, db.ActorInventories.Count(i => i.ActorId == c.Id));
+        Assert.Equal(1, db.ActorInventories.Single(i => i.ActorId == c.Id && i.Name == "Rope").Count);
+        Assert.Contains("1 item added to the pack: Rope.", second.Notes);
         Assert.Single(db.BankAudits, a => a.ActorId == c.Id);
         Assert.DoesNotContain(second.Notes, n => n.StartsWith("The purse"));
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using PelreNor;
 using ClosedXML.Excel;
 using Microsoft.Data.Sqlite;
@@ -20,6 +21,8 @@ public class SpreadsheetTests
             ArmorClass = 14, MaxHitPoints = 21, IsActive = true, CharacterTypeId = 1,
         };
         a.Characters.Add(wren);
+        var combatant = new EncounterCombatant { Id = Guid.CreateVersion7(), EncounterId = Guid.CreateVersion7(), Name = "Wren", TotalTurnSeconds = 40.25 };
+        a.EncounterCombatants.Add(combatant);
         a.Coinages.Single(k => k.Label == "Gold").Abbreviation = "gold";
         a.SaveChanges();
         var workbookPath = Path.Combine(first.Root, "save.xlsx");
@@ -36,13 +39,19 @@ public class SpreadsheetTests
 
         using var second = new TempSave();
         using var b = second.Open();
-        var imported = SpreadsheetDataService.Import(b, workbookPath);
+        // A machine whose culture writes a decimal comma reads the numbers back as they were.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        int imported;
+        try { imported = SpreadsheetDataService.Import(b, workbookPath); }
+        finally { CultureInfo.CurrentCulture = culture; }
 
         Assert.True(imported > 0);
         b.ChangeTracker.Clear();
         var arrived = b.Characters.IgnoreQueryFilters().Single(c => c.Id == wren.Id);
         Assert.Equal(("Wren Ashdown", "Rogue", 3, 14, 21, wren.CampaignId),
             (arrived.Name, arrived.Class, arrived.Level, arrived.ArmorClass, arrived.MaxHitPoints, arrived.CampaignId));
+        Assert.Equal(40.25, b.EncounterCombatants.Single(x => x.Id == combatant.Id).TotalTurnSeconds);
         Assert.Equal("gp", b.Coinages.Single(k => k.Label == "Gold").Abbreviation);
         Assert.Equal(0, SpreadsheetDataService.Import(b, workbookPath));
     }

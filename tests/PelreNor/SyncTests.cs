@@ -266,4 +266,31 @@ public class SyncTests
         Assert.Null(result.Merge);
         Assert.Equal($"could not reach 127.0.0.1:{port}", result.Error);
     }
+
+    [Fact]
+    public async Task AnExchangeOutlastingTheConnectTimeoutCompletesAndTheCallersCancelIsHonoured()
+    {
+        using var a = new Side(NodeA);
+        using var b = new Side(NodeB);
+        var slow = new TcpListener(IPAddress.Loopback, 0);
+        slow.Start();
+        var peer = new Peer(null, ["127.0.0.1"], ((IPEndPoint)slow.LocalEndpoint).Port, PeerSource.Manual, DateTime.UtcNow);
+
+        // The peer connects at once but answers only after the ten seconds a connection is given.
+        var answering = Task.Run(async () =>
+        {
+            using var client = await slow.AcceptTcpClientAsync();
+            await Task.Delay(TimeSpan.FromSeconds(11));
+            return await SyncProtocol.ExchangeAsync(client.GetStream(), NodeB, b.Open, new SemaphoreSlim(1, 1), CancellationToken.None);
+        });
+        var result = await a.Service.SyncWithAsync(peer);
+
+        Assert.True(result.Succeeded, result.Error);
+        Assert.True((await answering).Changed > 0);
+
+        // A peer that never answers: the caller's cancel ends the sync rather than being reported as unreachable.
+        using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(500));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => a.Service.SyncWithAsync(peer, cancel.Token));
+        slow.Stop();
+    }
 }

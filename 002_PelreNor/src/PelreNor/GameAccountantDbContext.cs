@@ -328,8 +328,6 @@ public class GameAccountantDbContext : DbContext
             foreach (var table in ReadStrings(connection,
                 "SELECT name FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'"))
             {
-                if (table == "Spells") continue;
-
                 var oldColumns = ReadColumns(connection, "previous", table);
                 if (oldColumns.Count == 0) continue;
 
@@ -368,7 +366,7 @@ public class GameAccountantDbContext : DbContext
 
                 if (table == "Counters")
                 {
-                    if (newColumns.Contains("DisplayTab") && oldColumns.Contains("Category"))
+                    if (newColumns.Contains("DisplayTab") && oldColumns.Contains("Category") && !oldColumns.Contains("DisplayTab"))
                     {
                         newList.Add("DisplayTab");
                         oldList.Add("previous.\"Counters\".\"Category\"");

@@ -311,6 +311,12 @@ public static class CharacterImport
 				db.ActorInventories.Add(existing);
 				added.Add(name);
 			}
+			else if (existing.DeletedUtc is not null)
+			{
+				// An item dropped from the pack earlier comes back with the sheet's count.
+				(existing.DeletedUtc, existing.Count) = (null, item.Quantity);
+				added.Add(name);
+			}
 
 			if (existing.CounterId == null && Consumables.Any(c => name.Contains(c, StringComparison.OrdinalIgnoreCase)))
 			{

@@ -467,6 +467,7 @@ public static class SpreadsheetDataService
         if (targetType.IsEnum)
             return Enum.Parse(targetType, rawValue);
 
-        return Convert.ChangeType(rawValue, targetType, CultureInfo.InvariantCulture);
+        // A number cell reads back as text in the current culture.
+        return Convert.ChangeType(rawValue, targetType, CultureInfo.CurrentCulture);
     }
 }

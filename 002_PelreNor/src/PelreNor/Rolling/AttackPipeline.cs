@@ -34,22 +34,22 @@ public static class AttackPipeline
     }
 
     /// <summary>
-    /// Whether a rolled attack hit and whether it threatened a critical, read
+    /// Whether a rolled attack threatened a critical and whether it fumbled, read
     /// from the flags on its ordinary dice, skipping any die marked as a failure.
     /// </summary>
-    public static (bool Hit, bool Critical) ReadOutcome(Dice.RollResult roll)
+    public static (bool Critical, bool Fumble) ReadOutcome(Dice.RollResult roll)
     {
-        bool hit = false;
         bool critical = false;
+        bool fumble = false;
         foreach (Dice.DieResult die in roll.Values)
         {
             if (die.DieType != Dice.DieType.Normal || die.Flags.HasFlag(Dice.DieFlags.Failure))
                 continue;
 
-            hit |= die.Flags.HasFlag(Dice.DieFlags.Critical);
-            critical |= die.Flags.HasFlag(Dice.DieFlags.Fumble);
+            critical |= die.Flags.HasFlag(Dice.DieFlags.Critical);
+            fumble |= die.Flags.HasFlag(Dice.DieFlags.Fumble);
         }
 
-        return (hit, critical);
+        return (critical, fumble);
     }
 }

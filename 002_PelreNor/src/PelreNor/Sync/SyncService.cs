@@ -129,9 +129,13 @@ public sealed class SyncService : IDisposable
 
                 using var stream = client.GetStream();
                 var merge = await SyncProtocol.ExchangeAsync(stream, _nodeId, _openContext,
-                                                             _databaseGate, attempt.Token);
+                                                             _databaseGate, cancellation);
                 RaiseChanged(merge, locallyInitiated: true);
                 return new PeerSyncResult(peer, merge, null);
+            }
+            catch (OperationCanceledException) when (cancellation.IsCancellationRequested)
+            {
+                throw;
             }
             catch (Exception ex) when (ex is SocketException or OperationCanceledException)
             {
