@@ -759,7 +759,7 @@ public class GameAccountantDbContext : DbContext
             e.HasData(
                 new Character
                 {
-                    Id = Guid.Parse("40000000-0000-0000-0000-000000000001"),
+                    Id = boudicca,
                     CampaignId = Campaign.SundayId,
                     Name = "Boudicca",
                     Class = "Barbarian",
@@ -772,7 +772,7 @@ public class GameAccountantDbContext : DbContext
                 },
                 new Character
                 {
-                    Id = Guid.Parse("40000000-0000-0000-0000-000000000002"),
+                    Id = jebb,
                     CampaignId = Campaign.SundayId,
                     Name = "Jebb",
                     Class = "Druid",
@@ -917,16 +917,16 @@ public class GameAccountantDbContext : DbContext
 
         modelBuilder.Entity<Counter>()
             .HasData(
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000001"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000001"), Label = "Rages Available", ShortLabel = "Rages", Count = 2 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000002"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000001"), Label = "Potions", ShortLabel = "Potions", Count = 2 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000003"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000002"), Label = "Rages Available", ShortLabel = "Rages", Count = 2 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000004"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000002"), Label = "Potions", ShortLabel = "Potions", Count = 2 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000005"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000001"), Label = "Heroic Inspiration", ShortLabel = "Inspiration", Count = 0 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000006"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000002"), Label = "Heroic Inspiration", ShortLabel = "Inspiration", Count = 1 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000007"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000001"), Label = "Hit Dice Available", ShortLabel = "Hit Dice", Count = 3 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000008"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000002"), Label = "Hit Dice Available", ShortLabel = "Hit Dice", Count = 3 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000009"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000001"), Label = "Death Saves", ShortLabel = "Death Saves", Count = 3 },
-                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000010"), CharacterId = Guid.Parse("40000000-0000-0000-0000-000000000002"), Label = "Death Saves", ShortLabel = "Death Saves", Count = 3 }
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000001"), CharacterId = boudicca, Label = "Rages Available", ShortLabel = "Rages", Count = 2 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000002"), CharacterId = boudicca, Label = "Potions", ShortLabel = "Potions", Count = 2 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000003"), CharacterId = jebb, Label = "Rages Available", ShortLabel = "Rages", Count = 2 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000004"), CharacterId = jebb, Label = "Potions", ShortLabel = "Potions", Count = 2 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000005"), CharacterId = boudicca, Label = "Heroic Inspiration", ShortLabel = "Inspiration", Count = 0 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000006"), CharacterId = jebb, Label = "Heroic Inspiration", ShortLabel = "Inspiration", Count = 1 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000007"), CharacterId = boudicca, Label = "Hit Dice Available", ShortLabel = "Hit Dice", Count = 3 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000008"), CharacterId = jebb, Label = "Hit Dice Available", ShortLabel = "Hit Dice", Count = 3 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000009"), CharacterId = boudicca, Label = "Death Saves", ShortLabel = "Death Saves", Count = 3 },
+                new Counter { Id = Guid.Parse("70000000-0000-0000-0000-000000000010"), CharacterId = jebb, Label = "Death Saves", ShortLabel = "Death Saves", Count = 3 }
             );
 
         var greataxeId = Guid.Parse("10000000-0000-0000-0000-000000000004");

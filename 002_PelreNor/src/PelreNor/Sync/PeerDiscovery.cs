@@ -224,7 +224,7 @@ public sealed class PeerDiscovery : IDisposable
         try
         {
             var lines = File.Exists(_peerFilePath) ? File.ReadAllLines(_peerFilePath).ToList() : [];
-            var entry = port == 47600 ? host : $"{host}:{port}";
+            var entry = port == SyncService.DefaultPort ? host : $"{host}:{port}";
             if (!lines.Any(line => Parse(line) is var (h, p)
                 && string.Equals(h, host, StringComparison.OrdinalIgnoreCase) && p == port))
             {
@@ -272,7 +272,7 @@ public sealed class PeerDiscovery : IDisposable
 
         var colon = trimmed.LastIndexOf(':');
         var host = colon < 0 ? trimmed : trimmed[..colon];
-        var port = colon < 0 ? 47600 : int.TryParse(trimmed[(colon + 1)..], out var typed) ? typed : 47600;
+        var port = colon < 0 ? SyncService.DefaultPort : int.TryParse(trimmed[(colon + 1)..], out var typed) ? typed : SyncService.DefaultPort;
 
         if (host.Length != 0)
             return (host, port);
