@@ -23,8 +23,8 @@ public static class NodeIdentity
                 return _cached;
             }
 
-            var idFlnm = Path.Combine(directory, "node.id");
-            if (File.Exists(idFlnm) && Guid.TryParse(File.ReadAllText(idFlnm).Trim(), out var existing)
+            var path = Path.Combine(directory, "node.id");
+            if (File.Exists(path) && Guid.TryParse(File.ReadAllText(path).Trim(), out var existing)
                 && existing != Guid.Empty)
             {
                 return _cached = existing;
@@ -33,7 +33,7 @@ public static class NodeIdentity
             _cached = Guid.CreateVersion7();
             try
             {
-                File.WriteAllText(idFlnm, _cached.ToString());
+                File.WriteAllText(path, _cached.ToString());
             }
             catch (Exception exc) when (exc is IOException or UnauthorizedAccessException)
             {

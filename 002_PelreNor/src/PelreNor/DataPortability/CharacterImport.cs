@@ -53,7 +53,7 @@ public static class CharacterImport
 
 	// ---------------------------------------------------------------------- stat block
 
-	private static readonly (string Stat, string ModifierStat, string AbilityCode)[] Abilities =
+	private static readonly (string Stat, string AbilityName, string AbilityCode)[] Abilities =
 	[
 		("STR", "Strength", "Str"), ("DEX", "Dexterity", "Dex"), ("CON", "Constitution", "Con"),
 		("INT", "Intelligence", "Int"), ("WIS", "Wisdom", "Wis"), ("CHA", "Charisma", "Cha")
@@ -90,12 +90,12 @@ public static class CharacterImport
 		// The attributes exist per campaign: make sure this campaign's characters have them.
 		CharacterStatsKit.EnsureCampaignAttributes(db, character.CampaignId);
 
-		foreach (var (statSheetName, modifierName, abilityCode) in Abilities)
+		foreach (var (statSheetName, abilityName, abilityCode) in Abilities)
 		{
 			var score = CharacterStatsKit.Score(db, character, abilityCode);
 			if (score is null) continue;
 			score.Value = sheet.Score(statSheetName);
-			score.IsSaveProficient = sheet.IsSaveProficient(statSheetName, modifierName);
+			score.IsSaveProficient = sheet.IsSaveProficient(statSheetName, abilityName);
 		}
 
 		// Reaching for each campaign skill provides the ones the character has never had.
@@ -117,7 +117,7 @@ public static class CharacterImport
 		notes.Add($"{character.Class} {character.Level}, AC {character.ArmorClass}, " +
 			$"{character.MaxHitPoints} hit points, scores " +
 			$"{string.Join('/', Abilities.Select(a => sheet.Score(a.Stat)))}.");
-		var saves = string.Join(", ", Abilities.Where(a => sheet.IsSaveProficient(a.Stat, a.ModifierStat))
+		var saves = string.Join(", ", Abilities.Where(a => sheet.IsSaveProficient(a.Stat, a.AbilityName))
 			.Select(a => a.AbilityCode));
 		if (saves.Length > 0)
 			notes.Add($"Saving throws: {saves}.");

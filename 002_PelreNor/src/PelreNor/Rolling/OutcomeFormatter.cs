@@ -15,7 +15,7 @@ public static class OutcomeFormatter
         if (!string.IsNullOrWhiteSpace(plan.Definition.Description))
             narrative.AppendLine($"{plan.Definition.Description}  ");
 
-        string restoring = plan.Definition.Restores ? "Restores" : "Damage";
+        string total = plan.Definition.Restores ? "Restores" : "Damage";
 
         foreach (PartResult result in plan.Parts)
         {
@@ -42,7 +42,7 @@ public static class OutcomeFormatter
             }
         }
 
-        Combined(plan, restoring, narrative, detail, summary);
+        Combined(plan, total, narrative, detail, summary);
         return new ActionOutcome(
             narrative.ToString().TrimEnd(),
             string.Join("  \n", summary),
