@@ -1,5 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
-
 namespace Avalonia.Controls.Documents.Serialization.Html;
 
 /// <summary>

@@ -32,7 +32,7 @@ public sealed class DamageHandler : IRollPartHandler
         {
             if (!RollExpression.TryRoll(expression, out RollResult result, out string rollError)) { error = rollError; break; }
             rolls.Add(result);
-            total += (int)result.Value;
+            total += result.Value;
         }
         return new PartResult { Part = part, Applied = true, ResolvedExpression = expression,
             Rolls = rolls, Total = total, Repeat = count, Error = error };

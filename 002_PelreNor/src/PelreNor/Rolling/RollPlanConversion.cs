@@ -167,7 +167,7 @@ namespace PelreNor.Rolling
             try
             {
                 // Formats the placeholder back into itself, which checks the template and resolves escaped braces.
-                return string.Format(System.Globalization.CultureInfo.InvariantCulture, expression, "{0}");
+                return string.Format(CultureInfo.InvariantCulture, expression, "{0}");
             }
             catch (FormatException)
             {

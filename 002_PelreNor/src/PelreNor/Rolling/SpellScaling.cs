@@ -21,7 +21,7 @@ public static class SpellScaling
     public static int CantripSteps(int characterLevel) =>
         CantripLevels.Count(threshold => characterLevel >= threshold);
 
-    public static int SlotSteps(int castLevel, int spellLevel) => (Math.Max(0, castLevel - spellLevel));
+    public static int SlotSteps(int castLevel, int spellLevel) => Math.Max(0, castLevel - spellLevel);
 
     /// <summary>Steps that drive a part's geometric scaling for this cast.</summary>
     public static int StepsFor(RollPart part, int characterLevel, int slotSteps) => part.ScalesWith switch
