@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata;
 using System.Reflection;
 using Microsoft.Extensions.Logging;
-using Options = PelreNor.Entities.Option;
 
 namespace PelreNor;
 
@@ -61,7 +60,7 @@ public class GameAccountantDbContext : DbContext
     public DbSet<Weapon> Weapons => Set<Weapon>();
     public DbSet<WeaponMastery> WeaponMasteries => Set<WeaponMastery>();
     public DbSet<WeaponMasteryAssignment> WeaponMasteryAssignments => Set<WeaponMasteryAssignment>();
-    public DbSet<Options> Options => Set<Options>();
+    public DbSet<Option> Options => Set<Option>();
     public DbSet<Character> Characters => Set<Character>();
     public DbSet<CampaignAttribute> CampaignAttributes => Set<CampaignAttribute>();
     public DbSet<CharacterAttribute> CharacterAttributes => Set<CharacterAttribute>();
@@ -731,12 +730,12 @@ public class GameAccountantDbContext : DbContext
                 new WeaponMasteryAssignment { Id = Guid.Parse("30000000-0000-0000-0000-000000000030"), WeaponName = "Warhammer", MasteryName = "Push" });
         });
 
-        modelBuilder.Entity<Options>(e =>
+        modelBuilder.Entity<Option>(e =>
         {
             e.HasKey(o => o.Id);
             e.HasIndex(o => o.Name).IsUnique();
             e.HasData(
-                new Options { Id = Guid.Parse("60000000-0000-0000-0000-000000000001"), Name = "Frenzied", Description = "Raging and Reckless Attack combined.  \nAdd +2 (rage) to damage and also +2d6 (frenzy) on the first target hit per turn  \n" });
+                new Option { Id = Guid.Parse("60000000-0000-0000-0000-000000000001"), Name = "Frenzied", Description = "Raging and Reckless Attack combined.  \nAdd +2 (rage) to damage and also +2d6 (frenzy) on the first target hit per turn  \n" });
         });
 
         modelBuilder.Entity<Actor>(e =>

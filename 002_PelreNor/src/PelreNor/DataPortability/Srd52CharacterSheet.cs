@@ -177,9 +177,9 @@ public sealed class Srd52CharacterSheet
     /// <summary>PP/GP/EP/SP/CP that are actually printed; a blank row is not a zero stash.</summary>
     public IReadOnlyList<(string Name, int Amount)> Coins()
     {
-        var map = new[] { ("Copper", "CP"), ("Silver", "SP"), ("Electrum", "EP"), ("Gold", "GP"), ("Platinum", "PP") };
+        var map = new (string Name, string Field)[] { ("Copper", "CP"), ("Silver", "SP"), ("Electrum", "EP"), ("Gold", "GP"), ("Platinum", "PP") };
         var results = new List<(string, int)>();
-        results.AddRange(from pair in map where Has(pair.Item2) select (pair.Item1, Number(pair.Item2)));
+        results.AddRange(from pair in map where Has(pair.Field) select (pair.Name, Number(pair.Field)));
 
         return results.AsReadOnly();
     }

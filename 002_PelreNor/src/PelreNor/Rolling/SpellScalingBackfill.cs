@@ -51,7 +51,7 @@ public static class SpellScalingBackfill
         // Character copies, by label. A per-character definition (label copied, CharacterId set) that
         // still carries the unset rule is repaired only when its order, kind and expression match a
         // campaign-wide part of the same label.
-        var spellCopies = db.RollParts
+        var campaignWideParts = db.RollParts
             .Join(db.RollDefinitions, part => part.RollDefinitionId, definition => definition.Id,
                 (part, definition) => new { part, definition })
             .Where(x => x.definition.CharacterId == null
@@ -59,12 +59,12 @@ public static class SpellScalingBackfill
                 && x.part.ScalesWith != "None" && x.part.ScalesWith != "")
             .Select(x => new { x.definition.Label, x.part })
             .ToList();
-        if (spellCopies.Count == 0)
+        if (campaignWideParts.Count == 0)
         {
             return;
         }
-        var labels = spellCopies.Select(t => t.Label).Distinct().ToList();
-        var characterDefinitions = db.RollParts
+        var labels = campaignWideParts.Select(t => t.Label).Distinct().ToList();
+        var characterParts = db.RollParts
             .Join(db.RollDefinitions, part => part.RollDefinitionId, definition => definition.Id,
                 (part, definition) => new { part, definition })
             .Where(x => x.definition.CharacterId != null
@@ -74,9 +74,9 @@ public static class SpellScalingBackfill
             .ToList();
 
         var characterChanged = false;
-        foreach (var copy in characterDefinitions.Where(c => IsUnset(c.part.ScalesWith)))
+        foreach (var copy in characterParts.Where(c => IsUnset(c.part.ScalesWith)))
         {
-            var source = spellCopies
+            var source = campaignWideParts
                 .FirstOrDefault(sp => sp.Label == copy.Label
                     && sp.part.Order == copy.part.Order
                     && sp.part.Kind == copy.part.Kind
