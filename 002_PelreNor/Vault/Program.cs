@@ -88,7 +88,8 @@ public sealed class Vault(GameAccountantDbContext db, PeerDiscovery discovery, S
                     break;
                 case ("peer", 3) when words[1].Equals("remove", StringComparison.OrdinalIgnoreCase):
                     var colon = words[2].LastIndexOf(':');
-                    var removed = colon > 0 && int.TryParse(words[2][(colon + 1)..], out var port)
+                    var removed = colon > 0 && Uri.CheckHostName(words[2]) != UriHostNameType.IPv6
+                        && int.TryParse(words[2][(colon + 1)..], out var port)
                         ? discovery.RemoveManualPeer(words[2][..colon], port)
                         : discovery.RemoveManualPeer(words[2], SyncService.DefaultPort);
                     output.WriteLine(removed ? $"Removed {words[2]}." : "The peer file could not be written.");

@@ -81,7 +81,7 @@ public class LibraryCallsTests
     [Fact]
     public void ItemMoney_refuses_unreadable_text()
     {
-        foreach (var text in new[] { "lots", "", "   ", "5 bananas", "gp", "99999999999 gp", "50000000 gp" })
+        foreach (var text in new[] { "lots", "", "   ", "5 bananas", "about 5 gp", "5 gp or so", "gp", "99999999999 gp", "50000000 gp" })
         {
             Assert.False(ItemMoney.TryParse(text, out var copper), text);
             Assert.Equal(0, copper);

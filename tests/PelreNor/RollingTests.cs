@@ -148,5 +148,10 @@ public class RollingTests
         Assert.Equal("1d10 [Bolt]", Run(db, jebb, null, 3, cantrip).CombinedExpression);
         jebb.Level = 11;
         Assert.Equal("3d10 [Bolt]", Run(db, jebb, null, 0, cantrip).CombinedExpression);
+
+        // A label's tag in any alphabet is stripped again before the roll.
+        var accented = Run(db, jebb, null, 0, new RollPart { Kind = "Damage", Label = "Épée", Expression = "1d8" });
+        Assert.Equal("1d8 [Épée]", accented.CombinedExpression);
+        Assert.Null(accented.CombinedError);
     }
 }

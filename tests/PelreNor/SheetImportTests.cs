@@ -121,8 +121,11 @@ public class SheetImportTests
     public async Task RefusesBadAddressesAnswersAndFiles()
     {
         using var save = new TempSave();
+        var oversized = new byte[SheetDownload.MaximumBytes + 1];
+        "%PDF-"u8.CopyTo(oversized);
         using var server = Serve(path => path.EndsWith("missing.pdf")
             ? (404, "text/plain", "gone"u8.ToArray())
+            : path.EndsWith("big.pdf") ? (200, "application/pdf", oversized)
             : (200, "text/html", "<html>about the sheet</html>"u8.ToArray()));
 
         Assert.Equal("Give the address of a PDF Character Sheet.", (await SheetDownload.FetchAsync("  ")).Error);
@@ -130,6 +133,8 @@ public class SheetImportTests
             (await SheetDownload.FetchAsync("ftp://127.0.0.1/sheet.pdf")).Error);
         Assert.StartsWith("What came back is not a PDF.", (await SheetDownload.FetchAsync(server.Prefix + "page")).Error);
         Assert.StartsWith("The site answered 404 (Not Found).", (await SheetDownload.FetchAsync(server.Prefix + "missing.pdf")).Error);
+        // A body that gives no length is still refused once it outgrows the cap.
+        Assert.StartsWith("That is more than 32 MB", (await SheetDownload.FetchAsync(server.Prefix + "big.pdf")).Error);
 
         var notPdf = Path.Combine(save.Root, "notes.pdf");
         File.WriteAllText(notPdf, "just some notes");

@@ -53,5 +53,11 @@ public class VaultTests
         Assert.Contains("could not reach 127.0.0.1:1", await Run("sync"));
         await Run("peer remove 127.0.0.1:1");
         Assert.Empty(await Run("peers"));
+
+        // A bare IPv6 address keeps its last group: it is the address, not a port.
+        await Run("peer add ::1");
+        Assert.Equal("::1:47600\n", (await Run("peers")).ReplaceLineEndings("\n"));
+        await Run("peer remove ::1");
+        Assert.Empty(await Run("peers"));
     }
 }

@@ -74,7 +74,7 @@ public static class ItemMoney
         var index = 0;
         while (index < source.Length)
         {
-            while (index < source.Length && !char.IsAsciiDigit(source[index]))
+            while (index < source.Length && char.IsWhiteSpace(source[index]))
             {
                 index++;
             }
@@ -82,6 +82,11 @@ public static class ItemMoney
             if (index >= source.Length)
             {
                 break;
+            }
+
+            if (!char.IsAsciiDigit(source[index]))
+            {
+                return false;
             }
 
             var digitsStart = index;

@@ -139,6 +139,13 @@ public static class SheetDownload
             }
 
             byte[] bytes = await ReadCappedAsync(response, cancellation);
+            if (bytes.Length > MaximumBytes)
+            {
+                return SheetFetch.Failed(
+                    $"That is more than {MaximumBytes / 1_048_576} MB, which is far "
+                    + "larger than a character sheet. Check the address.");
+            }
+
             if (bytes.Length < PdfMagic.Length
                 || !bytes.AsSpan(0, PdfMagic.Length).SequenceEqual(PdfMagic))
             {

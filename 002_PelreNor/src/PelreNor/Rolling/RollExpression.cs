@@ -8,7 +8,7 @@ namespace PelreNor.Rolling;
 public static class RollExpression
 {
     private static readonly Regex Tags =
-        new(@"\[[a-zA-Z_0-9]*\]", RegexOptions.Compiled);
+        new(@"\[\w*\]", RegexOptions.Compiled);
 
     private static readonly Regex DiceTerms =
         new(@"(?<count>\d*)d(?<sides>\d+)", RegexOptions.Compiled);

@@ -213,9 +213,10 @@ public sealed class PeerDiscovery : IDisposable
         host = host.Trim();
         if (host.Length == 0) return false;
 
-        // A trailing :port overrides the given port.
+        // A trailing :port overrides the given port. A bare IPv6 address has none.
         var colon = host.LastIndexOf(':');
-        if (colon > 0 && int.TryParse(host[(colon + 1)..], out var typedPort))
+        if (colon > 0 && Uri.CheckHostName(host) != UriHostNameType.IPv6
+            && int.TryParse(host[(colon + 1)..], out var typedPort))
         {
             port = typedPort;
             host = host[..colon];
@@ -263,14 +264,14 @@ public sealed class PeerDiscovery : IDisposable
     }
 
     /// <summary>One line of the peer file: a host, optionally followed by <c>:port</c>; blank
-    /// lines and <c>#</c> comments are skipped. A bare host, or a port that isn't a number,
-    /// means the default port.</summary>
+    /// lines and <c>#</c> comments are skipped. A bare host (a bare IPv6 address too), or a port
+    /// that isn't a number, means the default port.</summary>
     private static (string Host, int Port)? Parse(string line)
     {
         var trimmed = line.Trim();
         if (trimmed.Length == 0 || trimmed.StartsWith('#')) return null;
 
-        var colon = trimmed.LastIndexOf(':');
+        var colon = Uri.CheckHostName(trimmed) == UriHostNameType.IPv6 ? -1 : trimmed.LastIndexOf(':');
         var host = colon < 0 ? trimmed : trimmed[..colon];
         var port = colon < 0 ? SyncService.DefaultPort : int.TryParse(trimmed[(colon + 1)..], out var typed) ? typed : SyncService.DefaultPort;
 
